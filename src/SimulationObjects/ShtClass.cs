@@ -116,6 +116,7 @@ namespace lanteto.SimulationObjects
           	}
             public void AdvanceStatus(bool MoveShuttleForward, bool MoveShuttleBackward)
             {
+                Position = Position;
                 bool nè;
                 nè       = !(MoveShuttleForward | MoveShuttleBackward);
                 switch (pStatus) {
