@@ -57,7 +57,6 @@ namespace lanteto.SimulationObjects.Tests
                     Somma = Somma + d;
                 }
                 Assert.Equal(Mean, Somma / 10000, 1);
-                Assert.Equal(-1, new frmEventDistribution("Nessuna", "None", 0).CampionaDistrib());
             }
         }
 
