@@ -112,7 +112,7 @@ namespace lanteto.SimulationObjects
               pCurrSpeed = 0;
               mustLog = false;
               NotificaErrori = true;
-              float stup = this.Position;
+              Position = Position;
           	}
             public void AdvanceStatus(bool MoveShuttleForward, bool MoveShuttleBackward)
             {
@@ -379,7 +379,7 @@ namespace lanteto.SimulationObjects
             {
             float SpanValue;
 
-                SpanValue = Value * (float)PercentSpan / 100;
+                SpanValue = Value * PercentSpan / 100;
                 return (float)(Value + (rnd.NextDouble() * SpanValue - SpanValue / 2));
             }
             private void limitTimer_Tick(object sender, System.EventArgs ee)
