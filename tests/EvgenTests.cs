@@ -24,7 +24,7 @@ namespace lanteto.SimulationObjects.Tests
         [InlineData("gauss", 5, 2, "Gaussian", "Valor medio", "Scarto tipo", 5, 2)]
         [InlineData("Exponential", 2, 0, "Exponential", "T.medio eventi", "Scarto tipo", 2, 2)]
         [InlineData("None", 0, 0, "No distribution", "", "", 0, 0)]
-        public void E1_WindowShowsTheDistribution(string Distribution, double P1, double P2, string Tipo, string Label1, string Label2, double Mean, double Deviation)
+        public void WindowShowsTheDistribution(string Distribution, double P1, double P2, string Tipo, string Label1, string Label2, double Mean, double Deviation)
         {
             using (frmEventDistribution frm = new frmEventDistribution("Arrivi", Distribution, P1, P2))
             {
@@ -45,7 +45,7 @@ namespace lanteto.SimulationObjects.Tests
         [InlineData("Gaussian", 5, 2, -7, 17, 5)]
         [InlineData("Exponential", 2, 0, 0, double.MaxValue, 2)]
         [InlineData("None", 0, 0, -1, -1, -1)]
-        public void E2_DurataDrawsFromTheDistribution(string Distribution, double P1, double P2, double Min, double Max, double Mean)
+        public void DurataDrawsFromTheDistribution(string Distribution, double P1, double P2, double Min, double Max, double Mean)
         {
             using (frmEventDistribution frm = new frmEventDistribution("Arrivi", Distribution, P1, P2))
             {
@@ -61,7 +61,7 @@ namespace lanteto.SimulationObjects.Tests
         }
 
         [Fact]
-        public void E3_StartTimerRaisesTriggerUntilStopTimer()
+        public void StartTimerRaisesTriggerUntilStopTimer()
         {
             using (frmEventDistribution frm = new frmEventDistribution("Arrivi", "Exponential", 0.01))
             {
@@ -79,7 +79,7 @@ namespace lanteto.SimulationObjects.Tests
         }
 
         [Fact]
-        public void E4_TypingAParameterSetsTheDistribution()
+        public void TypingAParameterSetsTheDistribution()
         {
             using (frmEventDistribution frm = new frmEventDistribution("Arrivi", "Gaussian", 5, 2))
             {

@@ -34,7 +34,7 @@ namespace lanteto.SimulationObjects.Tests
         }
 
         [Fact]
-        public void S1_WindowHasTheDefaultsAndShowsThePosition()
+        public void WindowHasTheDefaultsAndShowsThePosition()
         {
             using (frmShuttle Sht = new frmShuttle())
             {
@@ -54,7 +54,7 @@ namespace lanteto.SimulationObjects.Tests
         }
 
         [Fact]
-        public void S2_AdvanceStatusMovesAtTheSpeedForTheTimePassed()
+        public void AdvanceStatusMovesAtTheSpeedForTheTimePassed()
         {
             using (frmShuttle Sht = new frmShuttle())
             {
@@ -75,7 +75,7 @@ namespace lanteto.SimulationObjects.Tests
         }
 
         [Fact]
-        public void S3_SensorsRaiseLimitAndOut()
+        public void SensorsRaiseLimitAndOut()
         {
             using (frmShuttle Sht = new frmShuttle())
             {
@@ -96,7 +96,7 @@ namespace lanteto.SimulationObjects.Tests
         }
 
         [Fact]
-        public void S3_LimitTimerBringsTheShuttleToTheSensor()
+        public void LimitTimerBringsTheShuttleToTheSensor()
         {
             using (frmShuttle Sht = new frmShuttle())
             {
@@ -119,7 +119,7 @@ namespace lanteto.SimulationObjects.Tests
         [InlineData("level", 5, false, false)]
         [InlineData("level", 50, true, false)]
         [InlineData("level", 95, true, true)]
-        public void S3_SensorValuesFollowTheSensorType(string Tipo, float Percento, bool Inf, bool Sup)
+        public void SensorValuesFollowTheSensorType(string Tipo, float Percento, bool Inf, bool Sup)
         {
             using (frmShuttle Sht = new frmShuttle())
             {
@@ -135,7 +135,7 @@ namespace lanteto.SimulationObjects.Tests
         [InlineData(DialogResult.Retry, -20, 0)]
         [InlineData(DialogResult.Abort, 120, 120)]
         [InlineData(DialogResult.Ignore, 120, 120)]
-        public void S4_OutOfFieldAsksWhatToDo(DialogResult Risposta, float Fuori, float Atteso)
+        public void OutOfFieldAsksWhatToDo(DialogResult Risposta, float Fuori, float Atteso)
         {
             using (frmShuttle Sht = new frmShuttle())
             using (Timer Clicca = Rispondi(Risposta))
@@ -151,7 +151,7 @@ namespace lanteto.SimulationObjects.Tests
         }
 
         [Fact]
-        public void S5_EachMoveIsLogged()
+        public void EachMoveIsLogged()
         {
             using (frmShuttle Sht = new frmShuttle())
             using (TextBox Log = new TextBox())
